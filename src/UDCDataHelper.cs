@@ -28,7 +28,7 @@ namespace AddCustomizationCustomActions
         const string UDCDATA_SUFFIX_FILEINFO = UDCDATA_SUFFIX_FOLDER + UDCDATA_ONLY_FILEINFO;
         const string UDCDATA_FILENAME_PREFIX = Brand.APPNAME_LOWERCASE + "_data_";
         const string UDCDATA_FILENAME_PATTERN = UDCDATA_FILENAME_PREFIX + "????-??-??_??-??";
-        const string UDCDATA_FILENAME_REGEXPATTERN = @"[uU][dD][cC][pP][rR][oO]-[rR][tT]_[dD][aA][tT][aA]_[0-9][0-9][0-9][0-9]-[0-9][0-9]-[0-9][0-9]_[0-9][0-9]-[0-9][0-9].((7[zZ])|([xX][mM][lL]))$"; // Formato dell'archivio: udcpro-rt_data_9999-99-99_99-99
+        const string UDCDATA_FILENAME_REGEXPATTERN = @"[wW][aA][rR][pP][tT][uU][nN][iI][nN][gG]_[dD][aA][tT][aA]_[0-9][0-9][0-9][0-9]-[0-9][0-9]-[0-9][0-9]_[0-9][0-9]-[0-9][0-9].((7[zZ])|([xX][mM][lL]))$"; // Formato dell'archivio: warptuning_data_9999-99-99_99-99
         const string PREFIX_RESULT_ERROR = "EXCEPTION: ";
 
         // ------------ Messages part ------------
