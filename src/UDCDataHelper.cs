@@ -18,7 +18,7 @@ namespace AddCustomizationCustomActions
         const string KEY_UDCDATAARCHIVENAME = "UDCDataArchiveName";
 
         // --------- Costanti e variabili degli archivi con versione e data/ora ---------
-        const string DATETIMEFORMAT = "yyyy-MM-dd_hh-mm-ss";
+        const string DATETIMEFORMAT = "yyyy-MM-dd_HH-mm-ss";
         // Path UDC Data locali all'applicazione.
         const string UDCDATA_ONLY_FOLDER_DATA = @"\Data";
         const string UDCDATA_SUFFIX_FOLDER = @"\" + Brand.BRANDFOLDERNAME + "\\" + Brand.APPNAME;
@@ -217,7 +217,7 @@ namespace AddCustomizationCustomActions
             string programDataFolderUDCDataArchivesFolder = programDataFolder + UDCDATA_SUFFIX_FOLDER_ARCHIVE;
 
             // Moves "C:\ProgramData\...\<Brand.NAME>\Archives\<udc_data_version>.7z" to:
-            // "C:\ProgramData\...\<Brand.NAME>\Archives_yyyy-MM-dd_hh-mm-ss\<udc_data_version>.7z"
+            // "C:\ProgramData\...\<Brand.NAME>\Archives_yyyy-MM-dd_HH-mm-ss\<udc_data_version>.7z"
             if (Directory.Exists(programDataFolderUDCDataArchivesFolder))
             {
                 // Log debug

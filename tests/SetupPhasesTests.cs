@@ -88,6 +88,8 @@ namespace AddCustomizationCustomActions.Tests
             };
             startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
             startInfo.EnvironmentVariables["USERPROFILE"] = userProfile;
+            // The phase runs at 13:xx local time, where the 24-hour clock and the 12-hour one differ.
+            startInfo.EnvironmentVariables["TZ"] = "Etc/GMT" + (DateTime.UtcNow.Hour - 13).ToString("+0;-0");
             return Process.Start(startInfo);
         }
 
@@ -135,6 +137,7 @@ namespace AddCustomizationCustomActions.Tests
             MakeInstalledTree("2023-01-01_10-00");
             Run("Commit", "/AppVersion=1.2.0", "/UDCDataArchiveName=" + SetupArchiveName);
             string backupFolder = Assert.Single(Directory.GetDirectories(AppFolder, "Archives_*"));
+            Assert.Matches(@"^Archives_\d{4}-\d\d-\d\d_1[34]-\d\d-\d\d$", Path.GetFileName(backupFolder));
             Assert.Equal(new[] { OlderArchiveFileName }, Directory.GetFiles(backupFolder).Select(Path.GetFileName));
             Assert.Equal(new[] { "notes.txt", SetupArchiveName + ".7z" }, Directory.GetFiles(AppFolder + "/Archives").Select(Path.GetFileName).OrderBy(name => name));
             Assert.Equal("link", File.ReadAllText(Shortcut));
