@@ -22,12 +22,12 @@ namespace AddCustomizationCustomActions
             {
                 System.Security.AccessControl.DirectorySecurity folderAccessSecurity = System.IO.Directory.GetAccessControl(directoryPath, System.Security.AccessControl.AccessControlSections.Access);
                 var nullSid = new System.Security.Principal.SecurityIdentifier("S-1-0-0");
-                var SidAppPkgAccessManager = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinUsersSid, nullSid);
-                var applicationPackagesAccess = new System.Security.AccessControl.FileSystemAccessRule(SidAppPkgAccessManager, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.InheritanceFlags.ContainerInherit, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
-                var applicationPackagesAccessFolders = new System.Security.AccessControl.FileSystemAccessRule(SidAppPkgAccessManager, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.InheritanceFlags.ObjectInherit, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
+                var builtinUsersSid = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinUsersSid, nullSid);
+                var builtinUsersFoldersAccess = new System.Security.AccessControl.FileSystemAccessRule(builtinUsersSid, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.InheritanceFlags.ContainerInherit, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
+                var builtinUsersFilesAccess = new System.Security.AccessControl.FileSystemAccessRule(builtinUsersSid, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.InheritanceFlags.ObjectInherit, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
 
-                folderAccessSecurity.AddAccessRule(applicationPackagesAccess);
-                folderAccessSecurity.AddAccessRule(applicationPackagesAccessFolders);
+                folderAccessSecurity.AddAccessRule(builtinUsersFoldersAccess);
+                folderAccessSecurity.AddAccessRule(builtinUsersFilesAccess);
 
                 System.IO.Directory.SetAccessControl(directoryPath, folderAccessSecurity);
                 Log.Write("SetBuiltinUsersFullControlPermissionToDirectory(...): Successfully changed permissions of folder '" + directoryPath + "'.", Log.LINE_TYPE_INFOR);
