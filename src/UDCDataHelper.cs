@@ -58,7 +58,7 @@ namespace AddCustomizationCustomActions
                     break;
                 }
                 int filesCount = 0;
-                foreach (FileInfo subDirInfo in dirInfo.EnumerateFiles())
+                foreach (FileInfo fileInfo in dirInfo.EnumerateFiles())
                 {
                     filesCount++;
                     break;
@@ -213,7 +213,7 @@ namespace AddCustomizationCustomActions
             Log.Write("ManageCommitOrUninstallAction(...): InstOrUninst = \"" + InstOrUninst + "\"", Log.LINE_TYPE_INFOR);
             // ---------
             string programDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            string programDataFolderUDCDataDataFolder = programDataFolder + UDCDATA_SUFFIX_FOLDER;
+            string programDataFolderUDCDataFolder = programDataFolder + UDCDATA_SUFFIX_FOLDER;
             string programDataFolderUDCDataArchivesFolder = programDataFolder + UDCDATA_SUFFIX_FOLDER_ARCHIVE;
 
             // Moves "C:\ProgramData\...\<Brand.NAME>\Archives\<udc_data_version>.7z" to:
@@ -292,7 +292,7 @@ namespace AddCustomizationCustomActions
                                         // Log debug
                                         Log.Write("ManageCommitOrUninstallAction(...): ... Moving this file failed!", Log.LINE_TYPE_ERROR);
                                         // ---------
-                                        notMovedTempFolder += "\t" + file.FullName.Replace(programDataFolderUDCDataDataFolder, "") + Environment.NewLine;
+                                        notMovedTempFolder += "\t" + file.FullName.Replace(programDataFolderUDCDataFolder, "") + Environment.NewLine;
                                     }
                                 }
                                 else
@@ -330,7 +330,7 @@ namespace AddCustomizationCustomActions
                     }
                     else
                     {
-                        notMovedTempFolder += "\t" + (programDataFolderUDCDataArchivesFolder + "\\*.*").Replace(programDataFolderUDCDataDataFolder, "") + Environment.NewLine;
+                        notMovedTempFolder += "\t" + (programDataFolderUDCDataArchivesFolder + "\\*.*").Replace(programDataFolderUDCDataFolder, "") + Environment.NewLine;
                         // Log debug
                         Log.Write("ManageCommitOrUninstallAction(...): GetFolder '" + programDataFolderUDCDataArchivesFolder + "' failed!", Log.LINE_TYPE_ERROR);
                         // ---------
@@ -338,7 +338,7 @@ namespace AddCustomizationCustomActions
                 }
                 else
                 {
-                    notMovedTempFolder += "\t" + (programDataFolderUDCDataArchivesFolder + "\\*.*").Replace(programDataFolderUDCDataDataFolder, "") + Environment.NewLine;
+                    notMovedTempFolder += "\t" + (programDataFolderUDCDataArchivesFolder + "\\*.*").Replace(programDataFolderUDCDataFolder, "") + Environment.NewLine;
                     // Log debug
                     Log.Write("ManageCommitOrUninstallAction(...): Backup folder '" + udcDataArchivesBackupFolder + "' not found!", Log.LINE_TYPE_INFOR);
                     // ---------
@@ -370,7 +370,7 @@ namespace AddCustomizationCustomActions
                     // Log debug
                     Log.Write("ManageCommitOrUninstallAction(...): There is probably UDC data in use but could not get its version.", Log.LINE_TYPE_INFOR);
                     // ---------
-                    notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataDataFolder, notDeletedTempFile);
+                    notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataFolder, notDeletedTempFile);
                 }
                 else if (String.Compare(udcDataArchiveName.ToLower(), installedUDCDataName.ToLower(), StringComparison.Ordinal) == 0)
                 {
@@ -383,21 +383,21 @@ namespace AddCustomizationCustomActions
                     // Log debug
                     Log.Write("ManageCommitOrUninstallAction(...): The UDC Data version in use is older than the one in Setup. Deleting the UDC Data in use...", Log.LINE_TYPE_INFOR);
                     // ---------
-                    notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataDataFolder, notDeletedTempFile);
+                    notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataFolder, notDeletedTempFile);
                 }
                 else if (String.Compare(udcDataArchiveName.ToLower(), installedUDCDataName.ToLower(), StringComparison.Ordinal) < 0)
                 {
                     // Log debug
                     Log.Write("ManageCommitOrUninstallAction(...): The Setup UDC Data version is older than the one in use! Deleting the UDC Data in use...", Log.LINE_TYPE_INFOR);
                     // ---------
-                    notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataDataFolder, notDeletedTempFile);
+                    notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataFolder, notDeletedTempFile);
                 }
                 else
                 {
                     // Log debug
                     Log.Write("ManageCommitOrUninstallAction(...): Unexpected UDC Data in use situation! Deleting the UDC Data in use...", Log.LINE_TYPE_INFOR);
                     // ---------
-                    notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataDataFolder, notDeletedTempFile);
+                    notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataFolder, notDeletedTempFile);
                 }
             }
             else if (InstOrUninst == AddCustomizations.PHASE_UNINSTALL)
@@ -409,7 +409,7 @@ namespace AddCustomizationCustomActions
                 // Log debug
                 Log.Write("ManageCommitOrUninstallAction(...): Deleting the UDC Data in use...", Log.LINE_TYPE_INFOR);
                 // ---------
-                notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataDataFolder, notDeletedTempFile);
+                notDeletedTempFile = DeleteUDCDataInUse(programDataFolderUDCDataFolder, notDeletedTempFile);
             }
             else
             {
@@ -428,7 +428,7 @@ namespace AddCustomizationCustomActions
                         MsgBoxL2 + Environment.NewLine +
                         MsgBoxL3 + Environment.NewLine +
                         MsgBoxL4 + Environment.NewLine + Environment.NewLine +
-                        Folder + Environment.NewLine + "\t" + programDataFolderUDCDataDataFolder + Environment.NewLine +
+                        Folder + Environment.NewLine + "\t" + programDataFolderUDCDataFolder + Environment.NewLine +
                         ToMove + Environment.NewLine + notMovedTempFolder +
                         ToDelete + Environment.NewLine + notDeletedTempFile + Environment.NewLine +
                         NotMovedOrDeletedMessageSuffix;
@@ -439,7 +439,7 @@ namespace AddCustomizationCustomActions
                         MsgBoxL2 + Environment.NewLine +
                         MsgBoxL3 + Environment.NewLine +
                         MsgBoxL4 + Environment.NewLine +
-                        Folder + Environment.NewLine + "\t" + programDataFolderUDCDataDataFolder + Environment.NewLine +
+                        Folder + Environment.NewLine + "\t" + programDataFolderUDCDataFolder + Environment.NewLine +
                         ToMove + Environment.NewLine + notMovedTempFolder + Environment.NewLine +
                         NotMovedOrDeletedMessageSuffix;
             }
@@ -449,7 +449,7 @@ namespace AddCustomizationCustomActions
                         MsgBoxL2 + Environment.NewLine +
                         MsgBoxL3 + Environment.NewLine +
                         MsgBoxL4 + Environment.NewLine + Environment.NewLine +
-                        Folder + Environment.NewLine + "\t" + programDataFolderUDCDataDataFolder + Environment.NewLine +
+                        Folder + Environment.NewLine + "\t" + programDataFolderUDCDataFolder + Environment.NewLine +
                         ToDelete + Environment.NewLine + notDeletedTempFile + Environment.NewLine +
                         NotMovedOrDeletedMessageSuffix;
             }
